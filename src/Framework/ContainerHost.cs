@@ -80,7 +80,7 @@ namespace SelroRix.Automation.Framework
                 // create html report for the module
                 using (var report = reportService.CreateReport(reportFilePath))
                 {
-                    report.AddLog(string.Format("Running module {0} - {1} started", module.Id, module.Description), startSection: true);
+                    report.AddLog(string.Format("Running module {0} - {1} started", module.Id, module.Description), addIndent: true);
                     try
                     {
                         runner.Report = report;

@@ -1,9 +1,7 @@
 using SelroRix.Automation.Common;
-using SelroRix.Automation.Common.Exceptions;
 using SelroRix.Automation.Framework.Execution;
 using SelroRix.Automation.Framework.Models;
 using Dapper;
-using DryIoc.ImTools;
 using Microsoft.Extensions.CommandLineUtils;
 using System;
 using System.Collections.Generic;
@@ -22,7 +20,6 @@ namespace SelroRix.Automation.Framework
             app.FullName = "SelroRix Test Automation Framework";
             app.HelpOption("-? | -h | --help");
             app.Description = "Automation Framework helper utility";
-            app.ShowInHelpText = true;
 
             AddHelpCommand(app);
             AddActionsCommand(app);

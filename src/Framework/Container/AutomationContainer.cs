@@ -101,7 +101,7 @@ namespace SelroRix.Automation.Framework
             ConfigUtils.RegisterTypes<DataGeneratorAttribute>(registrator, typeof(DataGenerator),
                (keyword, attrib, alias) =>
                {
-                   m_availableDataGenerators[attrib.Keyword] = (alias == false ? attrib.Alias : null, attrib.HelpText, alias);
+                   m_availableDataGenerators[keyword] = (alias == false ? attrib.Alias : null, attrib.HelpText, alias);
                });
 
             this.RegisterRunners();

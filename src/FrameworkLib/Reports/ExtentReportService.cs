@@ -3,12 +3,9 @@ using SelroRix.Automation.Common.Services;
 using System;
 using SelroRix.Automation.Framework.Models;
 using AventStack.ExtentReports;
-using AventStack.ExtentReports.Gherkin.Model;
-using AventStack.ExtentReports.Model;
 using System.Text;
 using AventStack.ExtentReports.Reporter;
 using System.Diagnostics;
-using AventStack.ExtentReports.Gherkin;
 using AventStack.ExtentReports.Reporter.Configuration;
 using SelroRix.Automation.Framework.Services;
 

@@ -30,7 +30,7 @@ namespace SelroRix.Automation.Framework.Actions
             }
 
             var repository = this.GetService<JavaScriptRepositoryService>();
-            var jsItem = repository.GetItem(identifier: data);
+            var jsItem = repository.GetItem(data);
 
             if (jsItem == null)
             {

@@ -1,4 +1,5 @@
 using SelroRix.Automation.Common;
+using SelroRix.Automation.Framework.Models;
 using System;
 
 namespace SelroRix.Automation.Framework.Data

@@ -1,5 +1,6 @@
 using System;
 using SelroRix.Automation.Common;
+using SelroRix.Automation.Framework.Models;
 
 namespace SelroRix.Automation.Framework.Data
 {

@@ -33,7 +33,7 @@ namespace SelroRix.Automation.Framework.Execution
             TestDataMapping dataMapping = null,
             TestData data = null)
         {
-            var source = this.GetService<DataSource>();
+            var source = this.GetService<Services.DataSource>();
             var steps = source.GetItems<TestStep>(model.TemplateId);
             if (steps?.Count() == 0)
             {

@@ -28,7 +28,7 @@ namespace SelroRix.Automation.Framework.Execution
             TestDataMapping dataMapping = null,
             TestData data = null)
         {
-            var source = this.GetService<DataSource>();
+            var source = this.GetService<Services.DataSource>();
 
             try
             {
@@ -94,7 +94,7 @@ namespace SelroRix.Automation.Framework.Execution
         /// <param name="testCases"></param>
         /// <param name="tc"></param>
         /// <param name="run"></param>
-        private void RunTestCase(TestCase[] testCases, TestCase tc, TestSuiteRun run, ITestNode node, DataSource dataSource)
+        private void RunTestCase(TestCase[] testCases, TestCase tc, TestSuiteRun run, ITestNode node, Services.DataSource dataSource)
         {
             if(!string.IsNullOrEmpty(tc.DependentOn))
             {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 
 namespace SelroRix.Automation.Framework.Tests
 {
@@ -30,13 +31,19 @@ namespace SelroRix.Automation.Framework.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            using (var process = Process.Start(info))
+            var output = new StringBuilder();
+            using (var process = new Process { StartInfo = info })
             {
-                var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+                process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+                process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+                process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.WaitForExit(int.MaxValue);
+                // a browser left open keeps the output open: end the program's session first
                 EndSession(process.Id);
-                return (process.ExitCode, output + error.Result);
+                process.WaitForExit();
+                return (process.ExitCode, output.ToString());
             }
         }
 

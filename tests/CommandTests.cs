@@ -10,7 +10,7 @@ namespace SelroRix.Automation.Framework.Tests
         public void HelpListsTheCommands()
         {
             var (_, output) = ProgramRunner.Run(ProgramRunner.BuildFolder, "help");
-            foreach (var command in new[] { "actions", "datagenerators", "help", "resumelastrun" })
+            foreach (var command in new[] { "actions", "datagenerators", "help", "resume", "resumelastrun" })
             {
                 Assert.Matches($@"(?m)^\s+{command}\s+\S", output);
             }

@@ -130,6 +130,7 @@ namespace SelroRix.Automation.Framework.Tests
 
 namespace SelroRix.Automation.Framework.Tests
 {
+    [Collection("Browser runs")]
     public class KeywordSuiteTests : IClassFixture<KeywordSuiteRun>
     {
         private readonly KeywordSuiteRun m_run;

@@ -25,7 +25,7 @@ namespace SelroRix.Automation.Framework
             
             Trace.AutoFlush = true;
             Trace.Listeners.Add(new ConsoleTraceListener());
-            TestSuiteRun existingRun = null;
+            TestSuiteRun existingRun = string.IsNullOrEmpty(runFile) ? null : SerializationHelper.DeserializeFromFile(runFile);
             using (var ctx = new AutomationContainer())
             {
                 // acquire dependencies

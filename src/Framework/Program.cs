@@ -24,6 +24,7 @@ namespace SelroRix.Automation.Framework
             AddHelpCommand(app);
             AddActionsCommand(app);
             AddDataGeneratorsCommand(app);
+            AddResumeRunCommand(app);
             AddResumeLastRunCommand(app);
 
             app.OnExecute(() =>

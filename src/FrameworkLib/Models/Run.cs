@@ -87,6 +87,7 @@ namespace SelroRix.Automation.Framework.Models
 
     public sealed class TestStepRun : TestRun<TestStep>
     {
+        [JsonProperty]
         public TestStepResult Result { get; internal set; }
 
         public TestCaseRun TemplateRun { get; set; }

@@ -66,19 +66,16 @@ namespace DryIoc
             m_registrations = new Dictionary<(Type, object), (Type, IReuse)>();
         }
 
-        private Container(Container parent, string name)
+        private Container(Container parent)
         {
             m_parent = parent;
             m_root = parent.m_root;
             m_registrations = m_root.m_registrations;
-            Name = name;
         }
-
-        public string Name { get; }
 
         public IResolverContext OpenScope(string name)
         {
-            return new Container(this, name);
+            return new Container(this);
         }
 
         public void UseInstance<T>(T instance, bool preventDisposal = false)

@@ -12,9 +12,9 @@ using AventStack.ExtentReports.Reporter.Configuration;
 
 namespace AventStack.ExtentReports
 {
-    internal enum AnalysisStrategy { BDD, Class, Suite, Test }
+    internal enum AnalysisStrategy { BDD }
 
-    internal enum Status { Pass, Fail, Fatal, Error, Warning, Info, Skip, Debug }
+    internal enum Status { Info, Pass, Skip, Fail }
 
     internal sealed class ExtentReports
     {
@@ -94,7 +94,7 @@ namespace AventStack.ExtentReports
         public string Description { get; }
 
         /// <summary>
-        /// Worst status of the test and its nodes (pass when nothing worse was logged)
+        /// Worst status of the test and its nodes (pass when nothing worse was logged; the statuses are ordered by severity)
         /// </summary>
         public Status Status
         {
@@ -103,7 +103,7 @@ namespace AventStack.ExtentReports
                 var worst = Status.Pass;
                 foreach (var status in AllStatuses())
                 {
-                    if (Rank(status) > Rank(worst))
+                    if (status > worst)
                     {
                         worst = status;
                     }
@@ -140,20 +140,6 @@ namespace AventStack.ExtentReports
             foreach (var node in m_nodes)
             {
                 yield return node.Status;
-            }
-        }
-
-        private static int Rank(Status status)
-        {
-            switch (status)
-            {
-                case Status.Fatal: return 6;
-                case Status.Fail: return 5;
-                case Status.Error: return 4;
-                case Status.Warning: return 3;
-                case Status.Skip: return 2;
-                case Status.Pass: return 1;
-                default: return 0;
             }
         }
 
@@ -206,7 +192,7 @@ namespace AventStack.ExtentReports.Reporter
 
 namespace AventStack.ExtentReports.Reporter.Configuration
 {
-    internal enum ChartLocation { Top, Bottom }
+    internal enum ChartLocation { Top }
 
     internal sealed class ExtentHtmlReporterConfiguration
     {

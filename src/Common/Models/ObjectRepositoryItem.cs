@@ -9,7 +9,7 @@ namespace SelroRix.Automation.Common.Models
         {
             Name = name;
             ElementLocator = locator;
-            LocatorType = string.IsNullOrWhiteSpace(by) ? "xpath" : by;
+            LocatorType = by;
             FrameId = frameId;
         }
 

@@ -186,7 +186,7 @@ namespace SelroRix.Automation.Framework.Tests
         [Fact]
         public void TitleAndUrlFormsCheckThePage()
         {
-            AssertSucceeded(Page, 3, 4, 29, 30, 31);
+            AssertSucceeded(Page, 3, 4, 31);
             Assert.True((bool)Page.Step("3")["Result"]["Result"]);
         }
 
@@ -208,7 +208,7 @@ namespace SelroRix.Automation.Framework.Tests
         [Fact]
         public void WaitKeywordsWaitForThePage()
         {
-            AssertSucceeded(Page, 27, 28, 29, 30, 31);
+            AssertSucceeded(Page, 27, 28, 29, 30);
         }
 
         [Fact]

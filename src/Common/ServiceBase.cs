@@ -1,4 +1,5 @@
 using System;
+using SelroRix.Automation.Common;
 
 namespace SelroRix.Automation.Framework.Services
 {
@@ -16,7 +17,7 @@ namespace SelroRix.Automation.Framework.Services
 
         public T GetService<T>()
         {
-            return (T)m_provider.GetService(typeof(T));
+            return m_provider.GetService<T>();
         }
     }
 }

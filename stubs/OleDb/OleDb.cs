@@ -124,17 +124,20 @@ namespace System.Data.OleDb
 
             var table = new DataTable(sheet);
             var rows = MiniExcel.Query(path, sheetName: sheet).Cast<IDictionary<string, object>>().ToList();
-            var columns = rows.Count == 0 ? new List<string>() : rows[0].Keys.Where(k => !string.IsNullOrWhiteSpace(Convert.ToString(rows[0][k]))).ToList();
+            var header = rows.FirstOrDefault() ?? new Dictionary<string, object>();
+            var columns = header.Keys.Where(k => !string.IsNullOrWhiteSpace(Convert.ToString(header[k]))).ToList();
             foreach (var key in columns)
             {
-                table.Columns.Add(Convert.ToString(rows[0][key], CultureInfo.InvariantCulture).Trim(), typeof(object));
+                table.Columns.Add(Convert.ToString(header[key], CultureInfo.InvariantCulture).Trim(), typeof(object));
             }
 
-            string filterColumn = null, filterValue = null;
+            int filterIndex = -1;
+            string filterValue = null;
             if (match.Groups["column"].Success)
             {
-                filterColumn = match.Groups["column"].Value;
-                if (!table.Columns.Contains(filterColumn))
+                var filterColumn = match.Groups["column"].Value;
+                filterIndex = table.Columns.IndexOf(filterColumn);
+                if (filterIndex < 0)
                 {
                     throw new InvalidOperationException($"No value given for the column '{filterColumn}' of sheet '{sheet}$'.");
                 }
@@ -144,7 +147,7 @@ namespace System.Data.OleDb
             foreach (var row in rows.Skip(1))
             {
                 var values = columns.Select(key => row.TryGetValue(key, out object value) && value != null ? value : DBNull.Value).ToArray();
-                if (filterColumn == null || string.Equals(Convert.ToString(values[table.Columns.IndexOf(filterColumn)], CultureInfo.InvariantCulture), filterValue, StringComparison.OrdinalIgnoreCase))
+                if (filterIndex < 0 || string.Equals(Convert.ToString(values[filterIndex], CultureInfo.InvariantCulture), filterValue, StringComparison.OrdinalIgnoreCase))
                 {
                     table.Rows.Add(values);
                 }

@@ -15,6 +15,7 @@ namespace SelroRix.Automation.Framework.Tests
         public const string Generators = "$email$|$username$|$firstname$|$lastname$|$fullname$|$password$|$phone$|$company$|$streetaddress$|$city$|"
             + "$secondaryaddress$|$zipcode$|$ukzipcode$|$ukcounty$|$guid$|$randomid16$|$randomid8$|$ticks$|$country$|$state$";
 
+        public static readonly string Date = DateTime.Today.AddMonths(12).ToString("dd-MMM-yyyy");
         public readonly SuiteFolder Suite = new SuiteFolder();
         public readonly string Output, Report;
         public readonly JObject Run;
@@ -25,7 +26,7 @@ namespace SelroRix.Automation.Framework.Tests
 <input id='field' oninput=""document.getElementById('echo').textContent = this.value"" /><span id='echo'></span>
 <select id='color'><option>Red</option><option>Green</option></select>
 <span id='greeting'>Hello Sales</span><span id='answer'>The answer is 42</span>
-<span id='year'></span><script>document.getElementById('year').textContent = new Date().getFullYear();</script></body></html>");
+<span id='date'>" + Date + "</span></body></html>");
             var data = Suite.Data;
             var open = new object[] { "1", null, "Open", null, "openBrowser" };
             var home = new object[] { "2", null, "Home", null, $"navigate({Suite.Url}data.html)" };
@@ -48,14 +49,14 @@ namespace SelroRix.Automation.Framework.Tests
             Workbooks.Write(data, "OR/Objects.xlsx", "TestObjectRepository", Workbooks.Repository,
                 new object[] { "Field", "field", "id" }, new object[] { "Generated", "field", "id" }, new object[] { "Echo", "echo", "id" },
                 new object[] { "Color", "color", "id" }, new object[] { "Greeting", "greeting", "id" }, new object[] { "Answer", "answer", "id" },
-                new object[] { "Year", "year", "id" });
+                new object[] { "Date", "date", "id" });
             Workbooks.Write(data, "InputSteps.xlsx", "TestSteps", Workbooks.Steps, open, home,
                 new object[] { "3", null, "Type", "Field", "input" },
                 new object[] { "4", null, "Pick", "Color", "select" },
                 new object[] { "5", null, "Entered", "Echo", "verify(%Field%)" },
                 new object[] { "6", null, "Generate", "Generated", "input" },
-                new object[] { "7", null, "Year", "Year", "verifyEqualsUsingExpression(Today.Year.ToString())" },
-                new object[] { "8", null, "Answer", "Answer", "verifyContainsUsingExpression(Max(40, 42).ToString())" },
+                new object[] { "7", null, "Date", "Date", "verifyEqualsUsingExpression(Today.AddMonths(12).ToString(\"dd-MMM-yyyy\"))" },
+                new object[] { "8", null, "Answer", "Answer", "verifyContainsUsingExpression((Convert.ToInt32(\"40\") + 2).ToString())" },
                 new object[] { "9", null, "Greeting", "Greeting", "assertEqualsUsingExpression(\"Hello \" + \"Sales\")" },
                 new object[] { "10", null, "Greeting part", "Greeting", "assertContainsUsingExpression(Concat(\"Sa\", \"les\"))" },
                 new object[] { "11", null, "Never", "Greeting", "assert(Never)", "1 > 2" },
@@ -127,7 +128,7 @@ namespace SelroRix.Automation.Framework.Tests
         [Fact]
         public void ExpressionsAreEvaluatedBeforeComparing()
         {
-            Assert.Equal(DateTime.Today.Year.ToString(), (string)Input.Step("7")["Result"]["ExpectedValue"]);
+            Assert.Equal(DataDrivenRun.Date, (string)Input.Step("7")["Result"]["ExpectedValue"]);
             Assert.Equal("42", (string)Input.Step("8")["Result"]["ExpectedValue"]);
             Assert.Equal("Hello Sales", (string)Input.Step("9")["Result"]["ExpectedValue"]);
             Assert.All(new[] { "7", "8", "9", "10" }, s => Assert.True((bool)Input.Step(s)["Result"]["Result"]));

@@ -116,7 +116,7 @@ namespace SelroRix.Automation.Framework.Execution
             {
                 // enable types necessary
                 imports.AddType(typeof(Math));
-                imports.AddType(typeof(Convert));
+                imports.AddType(typeof(Convert), "Convert");
                 imports.AddType(typeof(DateTime));
                 imports.AddType(typeof(string));
                 imports.AddType(typeof(StringComparison));

@@ -22,9 +22,12 @@ namespace SelroRix.Automation.Framework.Tests
         /// <summary>
         /// Runs the program in its own session from the working folder; ends what it leaves running (browsers) by pid
         /// </summary>
-        public static (int ExitCode, string Output) Run(string workingFolder, params string[] args)
+        public static (int ExitCode, string Output) Run(string workingFolder, params string[] args) => Start(Exe, workingFolder, args);
+
+        /// <summary>Runs that program file (a copy of the build output) the same way</summary>
+        public static (int ExitCode, string Output) Start(string exe, string workingFolder, string[] args)
         {
-            var info = new ProcessStartInfo("setsid", $"mono \"{Exe}\" {string.Join(" ", args.Select(a => $"\"{a}\""))}")
+            var info = new ProcessStartInfo("setsid", $"mono \"{exe}\" {string.Join(" ", args.Select(a => $"\"{a}\""))}")
             {
                 WorkingDirectory = workingFolder,
                 UseShellExecute = false,

@@ -12,9 +12,13 @@ namespace SelroRix.Automation.Framework.Tests
         /// <summary>
         /// Runs a suite whose TC_Late fails (its page lacks the text), then puts the text in place
         /// </summary>
-        private static SuiteFolder RunUntilLateFails()
+        private static SuiteFolder RunUntilLateFails(string browsers = null)
         {
             var suite = new SuiteFolder();
+            if (browsers != null)
+            {
+                suite.UseBrowsers(browsers);
+            }
             File.WriteAllText(Path.Combine(suite.Site, "index.html"), "<html><body><p id='message'>Ready</p></body></html>");
             File.WriteAllText(Path.Combine(suite.Site, "late.html"), "<html><body><p id='message'>Waiting</p></body></html>");
             var data = suite.Data;
@@ -47,8 +51,10 @@ namespace SelroRix.Automation.Framework.Tests
             return suite;
         }
 
-        private static void AssertResumed(SuiteFolder suite, string output)
+        private static void AssertResumed(SuiteFolder suite, (int ExitCode, string Output) resumed)
         {
+            var output = resumed.Output;
+            Assert.Equal(0, resumed.ExitCode);
             Assert.Equal(2, suite.RunFiles("Resume").Length);
             Assert.Contains("Running test case TC_Pass - Passing case skipped", output);
             Assert.DoesNotContain("Pass verify started", output);
@@ -67,8 +73,7 @@ namespace SelroRix.Automation.Framework.Tests
         {
             using (var suite = RunUntilLateFails())
             {
-                var (_, output) = suite.Run("resume", "--file", suite.RunFiles("Resume")[0]);
-                AssertResumed(suite, output);
+                AssertResumed(suite, suite.Run("resume", "--file", suite.RunFiles("Resume")[0]));
             }
         }
 
@@ -77,8 +82,26 @@ namespace SelroRix.Automation.Framework.Tests
         {
             using (var suite = RunUntilLateFails())
             {
+                AssertResumed(suite, suite.Run("resumelastrun"));
+            }
+        }
+
+        [Fact]
+        public void EachBrowserResumesItsOwnRun()
+        {
+            // a second browser, listed after a space ("chrome" opens Chromium too)
+            using (var suite = RunUntilLateFails("Chrome, chrome"))
+            {
                 var (_, output) = suite.Run("resumelastrun");
-                AssertResumed(suite, output);
+                Assert.Contains("Late assert started", output);
+                Assert.DoesNotContain("Pass verify started", output);
+
+                suite.Run("resume", "--file", suite.RunFiles("Resume")[0]);
+                foreach (var browser in new[] { "Chrome", "chrome" })
+                {
+                    Assert.Equal(3, suite.RunFiles("Resume", browser).Length);
+                    Assert.Equal(browser, (string)suite.LastRun("Resume", browser)["Browser"]);
+                }
             }
         }
 

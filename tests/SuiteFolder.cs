@@ -14,6 +14,7 @@ namespace SelroRix.Automation.Framework.Tests
     public sealed class SuiteFolder : IDisposable
     {
         private readonly HttpListener m_listener = new HttpListener();
+        private string m_exe = ProgramRunner.Exe;
 
         public SuiteFolder()
         {
@@ -38,13 +39,26 @@ namespace SelroRix.Automation.Framework.Tests
 
         public string Url { get; }
 
-        public (int ExitCode, string Output) Run(params string[] args) => ProgramRunner.Run(Folder, args);
+        public (int ExitCode, string Output) Run(params string[] args) => ProgramRunner.Start(m_exe, Folder, args);
+
+        /// <summary>Runs a copy of the program whose settings list these browsers</summary>
+        public void UseBrowsers(string browsers)
+        {
+            var bin = Path.Combine(Folder, "bin");
+            Directory.CreateDirectory(bin);
+            foreach (var file in Directory.GetFiles(ProgramRunner.BuildFolder))
+            {
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            }
+            m_exe = Path.Combine(bin, Path.GetFileName(ProgramRunner.Exe));
+            File.WriteAllText(m_exe + ".config", File.ReadAllText(m_exe + ".config").Replace("key=\"Browsers\" value=\"Chrome\"", $"key=\"Browsers\" value=\"{browsers}\""));
+        }
 
         /// <summary>Run files of a suite, oldest first</summary>
-        public string[] RunFiles(string suite) =>
-            Directory.GetFiles(Path.Combine(Folder, "TestRuns", suite, "Chrome"), "*.json").OrderBy(File.GetLastWriteTimeUtc).ToArray();
+        public string[] RunFiles(string suite, string browser = "Chrome") =>
+            Directory.GetFiles(Path.Combine(Folder, "TestRuns", suite, browser), "*.json").OrderBy(File.GetLastWriteTimeUtc).ToArray();
 
-        public JObject LastRun(string suite) => JObject.Parse(File.ReadAllText(RunFiles(suite).Last()));
+        public JObject LastRun(string suite, string browser = "Chrome") => JObject.Parse(File.ReadAllText(RunFiles(suite, browser).Last()));
 
         public string LastReport(string suite) =>
             File.ReadAllText(Directory.GetFiles(Path.Combine(Folder, "Reports", suite, "Chrome"), "*.html").OrderBy(File.GetLastWriteTimeUtc).Last());

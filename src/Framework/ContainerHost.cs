@@ -25,7 +25,6 @@ namespace SelroRix.Automation.Framework
             
             Trace.AutoFlush = true;
             Trace.Listeners.Add(new ConsoleTraceListener());
-            TestSuiteRun existingRun = string.IsNullOrEmpty(runFile) ? null : SerializationHelper.DeserializeFromFile(runFile);
             using (var ctx = new AutomationContainer())
             {
                 // acquire dependencies
@@ -36,6 +35,8 @@ namespace SelroRix.Automation.Framework
 
                 Parallel.ForEach(browserList, (browser) =>
                 {
+                    // each browser runs on its own copy of the run
+                    TestSuiteRun existingRun = string.IsNullOrEmpty(runFile) ? null : SerializationHelper.DeserializeFromFile(runFile);
                     using (var scopedCtx = ctx.CreateScope(browser))
                     {
                         // get all modules to execute (items are not static)
@@ -45,7 +46,7 @@ namespace SelroRix.Automation.Framework
                             if (resumeLastRun == true)
                             {
                                 // load the last run file if present
-                                var testRunFile = GetExistingTestRunFile(module.Id, browser, scopedCtx);
+                                var testRunFile = GetExistingTestRunFile(module.Id, browser.Trim(), scopedCtx);
                                 if (!string.IsNullOrEmpty(testRunFile))
                                 {
                                     existingRun = SerializationHelper.DeserializeFromFile(testRunFile);
@@ -89,7 +90,7 @@ namespace SelroRix.Automation.Framework
                     }
                     catch (Exception ex)
                     {
-                        Trace.WriteLine(ex.Message);
+                        report.AddLog(ex.Message);
                     }
                     finally
                     {

@@ -31,7 +31,7 @@ namespace SelroRix.Automation.Framework
             {
                 ColorConsoleWriteLine(ConsoleColor.DarkGray, "No command or argument specified. Running test suites.");
                 ExecutionEngine.RunTests();
-                return 1;
+                return 0;
             });
 
             int retValue = -1;
@@ -67,7 +67,7 @@ namespace SelroRix.Automation.Framework
                     var obj = new ObjectRepository();
                     while (r.Read())
                     {
-                        var k = r.GetString(0).Trim();
+                        var k = r.IsDBNull(0) ? null : r.GetString(0).Trim();
                         var t = r.IsDBNull(1) ? null : r.GetString(1).Trim();
                         var l = r.IsDBNull(2) ? "xpath" : r.GetString(2).Trim();
                         var s = r.IsDBNull(3) ? null : r.GetString(3).Trim();
@@ -117,11 +117,11 @@ namespace SelroRix.Automation.Framework
                     if (!option.HasValue())
                     {
                         ColorConsoleWriteLine(ConsoleColor.Red, "Missing run file path.");
-                        return 0;
+                        return 1;
                     }
                     Console.WriteLine("Using run file {0}", option.Value());
                     ExecutionEngine.RunTests(option.Value());
-                    return 1;
+                    return 0;
                 });
             }, throwOnUnexpectedArg:true);
         }
@@ -139,7 +139,7 @@ namespace SelroRix.Automation.Framework
                 config.OnExecute(() =>
                 {
                     ExecutionEngine.RunTests(resumeLastRun: true);
-                    return 1;
+                    return 0;
                 });
             }, throwOnUnexpectedArg: true);
         }

@@ -91,15 +91,15 @@ namespace SelroRix.Automation.Framework.Tests
         }
 
         [Fact]
-        public void RepositoriesMergeEveryWorkbookOfTheirFolder()
+        public void RepositoriesMergeEveryWorkbookOfTheirFolderAndSkipUnnamedRows()
         {
             Workbooks.Write(m_data, "OR/Login.xlsx", "TestObjectRepository", Workbooks.Repository,
                 new object[] { "User", "//input[@id='user']", null, null },
                 new object[] { "Save", "save", "id", "frame1" });
             Workbooks.Write(m_data, "OR/Orders.xlsx", "TestObjectRepository", Workbooks.Repository,
-                new object[] { "Total", "#total", "css selector", null });
+                new object[] { "Total", "#total", "css selector", null }, new object[] { null, "//div[@id='unnamed']", null, null });
             Workbooks.Write(m_data, "JavaScripts/Scripts.xlsx", "Scripts", Workbooks.Scripts,
-                new object[] { "Highlight", "arguments[0].style.color='red';" });
+                new object[] { "Highlight", "arguments[0].style.color='red';" }, new object[] { null, "return 1;" });
 
             using (var ctx = new AutomationContainer())
             {

@@ -231,9 +231,9 @@ namespace SelroRix.Automation.Framework.Data
         {
             using (var cryptoProvider = new RNGCryptoServiceProvider())
             {
-                byte[] data = new byte[((length * 6) + 7) / 8];
+                byte[] data = new byte[length / 2];
                 cryptoProvider.GetBytes(data);
-                return Convert.ToBase64String(data);
+                return BitConverter.ToString(data).Replace("-", string.Empty);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace SelroRix.Automation.Framework.DataSource.Loaders
 
         protected override void ReadItem<T>(IDataReader reader, T item)
         {
-            string name = reader.GetString(0).Trim();
+            string name = reader.IsDBNull(0) ? null : reader.GetString(0).Trim();
             string body = reader.IsDBNull(1) ? null : reader.GetString(1).Trim();
             string by = reader.IsDBNull(2) ? "xpath" : reader.GetString(2).Trim();
             string condition = reader.IsDBNull(3) ? null : reader.GetString(3).Trim();

@@ -35,16 +35,22 @@ namespace SelroRix.Automation.Framework.Tests
                 new object[] { "TC_Input", "InputSteps", "Input", "Form", true },
                 new object[] { "TC_Vars", "VarsSteps", "Suite variables", "Form", true },
                 new object[] { "TC_Template", "TemplateCase", "Template", "Form", true },
+                new object[] { "TC_OtherRow", "TemplateCase", "Template with the other data row", "Form", true },
                 new object[] { "TC_NoMapping", "NoMappingCase", "Template without mapping", "Form", true },
+                new object[] { "TC_Early", "WaitSteps", "Depends on a later failed case", "Form", true, "TC_NoData" },
                 new object[] { "TC_NoData", "TemplateCase", "Template without data row", "Form", true },
                 new object[] { "TC_Orphan", "WaitSteps", "Depends on a failed case", "Form", true, "TC_NoData" },
                 new object[] { "TC_Child", "WaitSteps", "Depends on a later case", "Form", true, "TC_Parent" },
-                new object[] { "TC_Parent", "WaitSteps", "Parent", "Form", true });
+                new object[] { "TC_Parent", "WaitSteps", "Parent", "Form", true },
+                new object[] { "TC_NoParent", "WaitSteps", "Depends on a missing case", "Form", true, "TC_Gone" },
+                new object[] { "TC_Ping", "WaitSteps", "Depends on the case that depends on it", "Form", true, "TC_Pong" },
+                new object[] { "TC_Pong", "WaitSteps", "Depends on the case that depends on it", "Form", true, "TC_Ping" });
             Workbooks.Write(data, "Form_DataMapping.xlsx", "TestDataMapping", new[] { "Test Case Id", "Field", "Color", "Generated", "FillForm" },
                 new object[] { "TC_Input", "typed value", "Green", Generators },
                 new object[] { "TC_Vars", "%TC_Input.Field%" },
-                new object[] { "TC_Template", null, null, null, "D2" }, new object[] { "TC_NoMapping" },
-                new object[] { "TC_NoData", null, null, null, "D9" }, new object[] { "TC_Orphan" }, new object[] { "TC_Child" }, new object[] { "TC_Parent" });
+                new object[] { "TC_Template", null, null, null, "D2" }, new object[] { "TC_OtherRow", null, null, null, "D1" }, new object[] { "TC_NoMapping" },
+                new object[] { "TC_NoData", null, null, null, "D9" }, new object[] { "TC_Orphan" }, new object[] { "TC_Child" }, new object[] { "TC_Parent" },
+                new object[] { "TC_Early" }, new object[] { "TC_NoParent" }, new object[] { "TC_Ping" }, new object[] { "TC_Pong" });
             Workbooks.Write(data, "FillForm_Data.xlsx", "Data", new[] { "Id", "Field" }, new object[] { "D1", "from D1" }, new object[] { "D2", "from D2" });
             Workbooks.Write(data, "OR/Objects.xlsx", "TestObjectRepository", Workbooks.Repository,
                 new object[] { "Field", "field", "id" }, new object[] { "Generated", "field", "id" }, new object[] { "Echo", "echo", "id" },
@@ -70,7 +76,7 @@ namespace SelroRix.Automation.Framework.Tests
             Workbooks.Write(data, "NoMappingCase.xlsx", "TestSteps", Workbooks.Steps, new object[] { "1", null, "Unmapped", null, "VarsSteps" });
             Workbooks.Write(data, "FillForm.xlsx", "TestSteps", Workbooks.Steps, open, home,
                 new object[] { "3", null, "Type", "Field", "input" },
-                new object[] { "4", null, "Entered", "Echo", "assert(from D2)" },
+                new object[] { "4", null, "Entered", "Echo", "verify(from D2)" },
                 new object[] { "5", null, "Close", null, "closeBrowser" });
             Workbooks.Write(data, "WaitSteps.xlsx", "TestSteps", Workbooks.Steps, new object[] { "1", null, "Wait", null, "wait(1)" });
 
@@ -113,6 +119,13 @@ namespace SelroRix.Automation.Framework.Tests
             Assert.Contains("@", values[0]);
             Assert.Matches("^[0-9a-f]{32}$", values[14]);
             Assert.Equal(new[] { 16, 8 }, new[] { values[15].Length, values[16].Length });
+            using (var ctx = new AutomationContainer())
+            {
+                for (int i = 0; i < 50; i++)
+                {
+                    Assert.Matches("^[0-9A-Za-z]{24}$", ctx.CreateDataGenerator("randomid16").Execute(null, null) + ctx.CreateDataGenerator("randomid8").Execute(null, null));
+                }
+            }
         }
 
         [Fact]
@@ -153,6 +166,10 @@ namespace SelroRix.Automation.Framework.Tests
             Assert.True(step.Succeeded());
             Assert.Equal(5, step["TemplateRun"]["TestStepRuns"].Count());
             Assert.Equal("from D2", Result("TC_Template.Field"));
+            // the other row's value does not verify: the step of the template fails
+            var other = m_run.Run.Case("TC_OtherRow").Step("1");
+            Assert.False(other.Succeeded());
+            Assert.False(((JObject)other["TemplateRun"]).Succeeded());
         }
 
         [Fact]
@@ -176,10 +193,29 @@ namespace SelroRix.Automation.Framework.Tests
         [Fact]
         public void DependentTestCaseOfAFailedOneIsSkipped()
         {
-            var orphan = m_run.Run.Case("TC_Orphan");
-            Assert.False(orphan.Succeeded());
-            Assert.Empty(orphan["TestStepRuns"]);
+            // listed after the failed case, and before it
+            foreach (var id in new[] { "TC_Orphan", "TC_Early" })
+            {
+                var dependent = m_run.Run.Case(id);
+                Assert.False(dependent.Succeeded());
+                Assert.Empty(dependent["TestStepRuns"]);
+            }
             Assert.Contains("Skipped as parent test case TC_NoData execution was not successful", m_run.Report);
+            Assert.Contains("TC_Early - Depends on a later failed case", m_run.Report);
+        }
+
+        [Fact]
+        public void DependencyOnAMissingCaseOrInACircleFailsTheCase()
+        {
+            foreach (var id in new[] { "TC_NoParent", "TC_Ping", "TC_Pong" })
+            {
+                var testCase = m_run.Run.Case(id);
+                Assert.False(testCase.Succeeded());
+                Assert.Empty(testCase["TestStepRuns"]);
+            }
+            Assert.Contains("Test case TC_NoParent has dependent on test case TC_Gone. But the dependent test case was not found", m_run.Output);
+            Assert.Contains("Test case TC_Pong has dependent on test case TC_Ping. But the dependent test case depends on TC_Pong in turn", m_run.Output);
+            Assert.False(m_run.Run.Succeeded());
         }
     }
 }

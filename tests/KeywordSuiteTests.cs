@@ -13,6 +13,7 @@ namespace SelroRix.Automation.Framework.Tests
     public sealed class KeywordSuiteRun : IDisposable
     {
         public readonly SuiteFolder Suite = new SuiteFolder();
+        public readonly int ExitCode;
         public readonly string Output;
         public readonly JObject Web, Failures;
 
@@ -31,7 +32,8 @@ namespace SelroRix.Automation.Framework.Tests
 <a href='popup.html' target='_blank'>Open popup</a>
 <button id='alertBtn' onclick=""alert('Saved!')"">Alert</button>
 <button name='confirmBtn' onclick=""document.getElementById('confirmResult').textContent = confirm('Sure?') ? 'ok' : 'cancel'"">Confirm</button>
-<span id='confirmResult'></span><iframe id='frame1' src='frame.html'></iframe></body></html>");
+<span id='confirmResult'></span><iframe id='frame1' src='frame.html'></iframe>
+<button id='collapsed' style='width:0;height:0;padding:0;border:0'>Collapsed</button></body></html>");
             File.WriteAllText(Path.Combine(Suite.Site, "frame.html"), "<html><body><span id='inner'>Inside frame</span></body></html>");
             File.WriteAllText(Path.Combine(Suite.Site, "popup.html"), "<html><head><title>Popup Window</title></head><body><p id='popupText'>Popup body</p></body></html>");
 
@@ -42,15 +44,17 @@ namespace SelroRix.Automation.Framework.Tests
                 new object[] { "TC_Windows", "WindowKeywords", "Windows and alerts", "Web", true });
             Workbooks.Write(data, "Failures.xlsx", "TestCases", Workbooks.Cases,
                 new object[] { "TC_Assert", "AssertFails", "Assert that does not match", "Failures", true },
+                new object[] { "TC_Verify", "VerifyFails", "Verify that does not match, click that cannot be done", "Failures", true },
                 new object[] { "TC_Missing", "MissingObject", "Page object not in the repository", "Failures", true });
             Workbooks.Write(data, "Web_DataMapping.xlsx", "TestDataMapping", new[] { "Test Case Id", "Name", "Color" },
                 new object[] { "TC_Page", "Alice", "Green" }, new object[] { "TC_Windows" });
-            Workbooks.Write(data, "Failures_DataMapping.xlsx", "TestDataMapping", new[] { "Test Case Id" }, new object[] { "TC_Assert" }, new object[] { "TC_Missing" });
+            Workbooks.Write(data, "Failures_DataMapping.xlsx", "TestDataMapping", new[] { "Test Case Id" }, new object[] { "TC_Assert" }, new object[] { "TC_Verify" }, new object[] { "TC_Missing" });
             Workbooks.Write(data, "OR/Pages.xlsx", "TestObjectRepository", Workbooks.Repository,
                 new object[] { "Name", "name", "id" }, new object[] { "Color", "color", "id" }, new object[] { "Go", "//button[@id='go']" },
                 new object[] { "Out", "out", "id" }, new object[] { "Locked", "locked", "id" }, new object[] { "Agree", "agree", "id" },
                 new object[] { "Hidden", "hidden", "id" }, new object[] { "Greeting", "#greeting", "css selector" },
-                new object[] { "Inner", "//span[@id='inner']", null, "frame1" }, new object[] { "Later", "later", "id" });
+                new object[] { "Inner", "//span[@id='inner']", null, "frame1" }, new object[] { "Later", "later", "id" },
+                new object[] { "Collapsed", "collapsed", "id" });
             Workbooks.Write(data, "OR/Windows.xlsx", "TestObjectRepository", Workbooks.Repository,
                 new object[] { "PopupLink", "Open popup", "link text" }, new object[] { "PopupText", "popupText", "id" },
                 new object[] { "AlertButton", "alertBtn", "id" }, new object[] { "ConfirmButton", "confirmBtn", "name" },
@@ -91,8 +95,7 @@ namespace SelroRix.Automation.Framework.Tests
                 new object[] { "31", "PageKeywords", "Wait url", null, "waitForUrlContains(done)" },
                 new object[] { "32", "PageKeywords", "Screenshot", null, "screenshot" },
                 new object[] { "33", "PageKeywords", "Element screenshot", "Greeting", "elementScreenshot" },
-                new object[] { "34", "PageKeywords", "Verify mismatch", "Out", "verify(Bob likes Red)" },
-                new object[] { "35", "PageKeywords", "Close", null, "closeBrowser" });
+                new object[] { "34", "PageKeywords", "Close", null, "closeBrowser" });
             Workbooks.Write(data, "Templates/WindowKeywords.xlsx", "TestSteps", Step,
                 new object[] { "1", "WindowKeywords", "Open", null, "openBrowser" },
                 new object[] { "2", "WindowKeywords", "Go home", null, $"navigate({url}index.html)" },
@@ -113,13 +116,19 @@ namespace SelroRix.Automation.Framework.Tests
                 new object[] { "2", "AssertFails", "Go home", null, $"navigate({url}index.html)" },
                 new object[] { "3", "AssertFails", "Assert mismatch", "Greeting", "assert(Goodbye)" },
                 new object[] { "4", "AssertFails", "Close", null, "closeBrowser" });
+            Workbooks.Write(data, "Templates/VerifyFails.xlsx", "TestSteps", Step,
+                new object[] { "1", "VerifyFails", "Open", null, "openBrowser" },
+                new object[] { "2", "VerifyFails", "Go home", null, $"navigate({url}index.html)" },
+                new object[] { "3", "VerifyFails", "Verify mismatch", "Greeting", "verify(Goodbye)" },
+                new object[] { "4", "VerifyFails", "Click collapsed", "Collapsed", "click" },
+                new object[] { "5", "VerifyFails", "Close", null, "closeBrowser" });
             Workbooks.Write(data, "Templates/MissingObject.xlsx", "TestSteps", Step,
                 new object[] { "1", "MissingObject", "Open", null, "openBrowser" },
                 new object[] { "2", "MissingObject", "Go home", null, $"navigate({url}index.html)" },
                 new object[] { "3", "MissingObject", "Click nowhere", "Nowhere", "click" },
                 new object[] { "4", "MissingObject", "Close", null, "closeBrowser" });
 
-            (_, Output) = Suite.Run();
+            (ExitCode, Output) = Suite.Run();
             Web = Suite.LastRun("Web");
             Failures = Suite.LastRun("Failures");
         }
@@ -155,7 +164,7 @@ namespace SelroRix.Automation.Framework.Tests
         [Fact]
         public void BrowserOpensNavigatesAndCloses()
         {
-            AssertSucceeded(Page, 1, 2, 35);
+            AssertSucceeded(Page, 1, 2, 34);
             AssertSucceeded(Windows, 1, 2, 14);
         }
 
@@ -243,18 +252,29 @@ namespace SelroRix.Automation.Framework.Tests
             Assert.Contains("TC_Windows - Windows and alerts", report);
             Assert.Contains("<td class='status'>pass</td><td>7 - Go</td>", report);
             Assert.Contains("Running module Web - Web keywords started", report);
+            Assert.Equal(0, m_run.ExitCode);
             Assert.Contains("<span class='status'>fail</span>", m_run.Suite.LastReport("Failures"));
         }
 
         [Fact]
-        public void VerifyThatDoesNotMatchLogsFailAndTheCaseGoesOn()
+        public void VerifyThatDoesNotMatchFailsItsStepAndTheCaseGoesOn()
         {
-            var step = Page.Step("34");
+            var testCase = m_run.Failures.Case("TC_Verify");
+            var step = testCase.Step("3");
             Assert.False((bool)step["Result"]["Result"]);
             Assert.Equal((int)LogStatus.Fail, (int)step["Result"]["Status"]);
-            AssertSucceeded(Page, 34, 35);
-            Assert.True(Page.Succeeded());
-            Assert.Contains("<td class='status'>fail</td><td>34 - Verify mismatch", m_run.Suite.LastReport("Web"));
+            Assert.False(step.Succeeded());
+            Assert.Contains(testCase["TestStepRuns"], s => (string)s["Id"] == "4");
+            Assert.False(testCase.Succeeded());
+            Assert.Contains("<td class='status'>fail</td><td>3 - Verify mismatch", m_run.Suite.LastReport("Failures"));
+        }
+
+        [Fact]
+        public void ClickThatTheBrowserRefusesFailsItsStep()
+        {
+            var step = m_run.Failures.Case("TC_Verify").Step("4");
+            Assert.False(step.Succeeded());
+            Assert.Contains("element not interactable", (string)step["Error"]["Message"]);
         }
 
         [Fact]

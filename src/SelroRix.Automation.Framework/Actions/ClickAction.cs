@@ -38,6 +38,10 @@ namespace SelroRix.Automation.Framework.Actions
                     catch (WebDriverException err)
                     {
                         scriptNotificationAction = err.Message.ToLowerInvariant().Contains("other element would receive the click");
+                        if (!scriptNotificationAction)
+                        {
+                            throw;
+                        }
                     }
                 }
                 if (scriptNotificationAction && element.Enabled)

@@ -86,8 +86,8 @@ namespace SelroRix.Automation.Framework.Actions
                     break;
             }
 
-            driver.Manage().Timeouts().PageLoad = TimeSpan.FromMinutes(10);
-            driver.Manage().Timeouts().AsynchronousJavaScript = TimeSpan.FromMinutes(10);
+            driver.Manage().Timeouts().PageLoad = pageTimeout;
+            driver.Manage().Timeouts().AsynchronousJavaScript = pageTimeout;
             return new TestStepResult(actual: driver);
         }
     }

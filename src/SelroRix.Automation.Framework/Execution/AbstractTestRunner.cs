@@ -65,7 +65,10 @@ namespace SelroRix.Automation.Framework.Execution
                 {
                     foreach (Exception item in loadEx.LoaderExceptions)
                     {
-                        CaptureExceptions(item, builder);
+                        if (item != null)
+                        {
+                            CaptureExceptions(item, builder);
+                        }
                     }
                 }
                 else

@@ -179,7 +179,7 @@ namespace SelroRix.Automation.Framework.Execution
                     }
                 }
 
-                run.Success = true;
+                run.Success = status1 != LogStatus.Fail;
                 return (status1, snapshot);
             }
             catch (Exception ex)
@@ -254,8 +254,16 @@ namespace SelroRix.Automation.Framework.Execution
         /// <returns></returns>
         private string TakeScreenSnapshot(string id)
         {
-            var (action, _) = this.GetService<AutomationService>().CreateAction("screenshot");
-            return action.Execute(null, null).Result?.ToString();
+            try
+            {
+                var (action, _) = this.GetService<AutomationService>().CreateAction("screenshot");
+                return action.Execute(null, null).Result?.ToString();
+            }
+            catch (Exception)
+            {
+                // no snapshot (e.g. no browser open): the step's own error is the one reported
+                return null;
+            }
         }
 
         private void ExecuteTemplate(TestStepRun run, ITestNode node, TestDataMapping dataMapping, TestData data, string actionKeyword)
@@ -277,7 +285,7 @@ namespace SelroRix.Automation.Framework.Execution
                     TestCaseRun tcRun = templateCase;
                     run.TemplateRun = tcRun; // This will be used when resuming
                     runner.Execute(templateCase, tcRun, templateNode, dataMapping, data);
-                    run.Success = true;
+                    run.Success = tcRun.Success;
                 }
                 catch(Exception ex)
                 {

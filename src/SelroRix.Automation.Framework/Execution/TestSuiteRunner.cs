@@ -14,6 +14,7 @@ namespace SelroRix.Automation.Framework.Execution
     {
         private Dictionary<string,bool> m_executedTestCases = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> m_testCasesToSkip = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private HashSet<string> m_testCasesInProgress = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public TestSuiteRunner(IServiceProvider provider): base(provider)
         {
@@ -47,6 +48,11 @@ namespace SelroRix.Automation.Framework.Execution
                     catch (Exception ex)
                     {
                         Trace.WriteLine($"Exception:{CaptureExceptions(ex)}, Stack:{ex.StackTrace}");
+                        // A test case that failed before its run was recorded is recorded as failed
+                        if (!run.TestCaseRuns.Any(t => t.Id.Equals(tc.Id)))
+                        {
+                            run.TestCaseRuns.Add(tc);
+                        }
                         // Mark test cases that are dependent on this test case to be skipped
                         MarkDependentTestCasesAsSkipped(tcs, tc, run);
                     }
@@ -103,8 +109,26 @@ namespace SelroRix.Automation.Framework.Execution
                 {
                     throw new ApplicationException($"Test case {tc.Id} has dependent on test case {tc.DependentOn}. But the dependent test case was not found");
                 }
+                if (m_testCasesInProgress.Contains(dependentTc.Id))
+                {
+                    throw new ApplicationException($"Test case {tc.Id} has dependent on test case {tc.DependentOn}. But the dependent test case depends on {tc.Id} in turn");
+                }
 
-                RunTestCase(testCases, dependentTc, run, node, dataSource);
+                m_testCasesInProgress.Add(tc.Id);
+                try
+                {
+                    RunTestCase(testCases, dependentTc, run, node, dataSource);
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine($"Exception:{CaptureExceptions(ex)}, Stack:{ex.StackTrace}");
+                    // Mark test cases that are dependent on the failed test case to be skipped
+                    MarkDependentTestCasesAsSkipped(testCases, dependentTc, run);
+                }
+                finally
+                {
+                    m_testCasesInProgress.Remove(tc.Id);
+                }
             }
 
             // Look for the test case execution result

@@ -27,7 +27,7 @@ namespace SelroRix.Automation.Framework.Actions
         {
             return ElementAction(item, (element) =>
             {
-                var scriptNotificationAction = false;
+                var clickIntercepted = false;
                 Driver.ExecuteScript("arguments[0].scrollIntoView(true);", element);
                 if (element.Displayed)
                 {
@@ -37,14 +37,14 @@ namespace SelroRix.Automation.Framework.Actions
                     }
                     catch (WebDriverException err)
                     {
-                        scriptNotificationAction = err.Message.ToLowerInvariant().Contains("other element would receive the click");
-                        if (!scriptNotificationAction)
+                        clickIntercepted = err.Message.ToLowerInvariant().Contains("other element would receive the click");
+                        if (!clickIntercepted)
                         {
                             throw;
                         }
                     }
                 }
-                if (scriptNotificationAction && element.Enabled)
+                if (clickIntercepted && element.Enabled)
                 {
                     Driver.ExecuteScript("arguments[0].click();", element);
                 }

@@ -65,10 +65,10 @@ namespace SelroRix.Automation.Framework.Execution
 
                 if (!stepRun.Success)
                 {
-                    var sTestCaseRunner = CreateRunner<TestStepRunner>();
-                    sTestCaseRunner.ParentTestCase = this.ParentTestCase ?? model;
-                    sTestCaseRunner.ParentTestCaseRun = this.ParentTestCaseRun ?? run;
-                    sTestCaseRunner.Execute(step, stepRun, node, dataMapping, data);
+                    var stepRunner = CreateRunner<TestStepRunner>();
+                    stepRunner.ParentTestCase = this.ParentTestCase ?? model;
+                    stepRunner.ParentTestCaseRun = this.ParentTestCaseRun ?? run;
+                    stepRunner.Execute(step, stepRun, node, dataMapping, data);
                 }
             }
 

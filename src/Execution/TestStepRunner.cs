@@ -119,22 +119,21 @@ namespace SelroRix.Automation.Framework.Execution
                 var (action, actionValue) = automationService.CreateAction(actionKeyword);
 
                 var objectId = model.PageObject?.Trim();
-                var controlKey = objectId;
                 var repositoryService = this.GetService<ObjectRepositoryService>();
                 ObjectRepositoryItem item = null;
 
                 if (action.RequiresPageObject)
                 {
                     // Resolve the respository item
-                    if(!string.IsNullOrEmpty(controlKey))
+                    if(!string.IsNullOrEmpty(objectId))
                     {
-                        item = repositoryService.GetItem(controlKey);
+                        item = repositoryService.GetItem(objectId);
                         if (item == null || string.IsNullOrEmpty(item.ElementLocator))
                         {
                             throw new ApplicationException($"Element path not mapped for '{model.PageObject}'. Is the object repository not updated yet?");
                         }
 
-                        AddLog($"Using page object '{controlKey}', xpath '{item.ElementLocator}', Frame '{item.FrameId}'");
+                        AddLog($"Using page object '{objectId}', xpath '{item.ElementLocator}', Frame '{item.FrameId}'");
                     }
                 }
 
@@ -152,35 +151,35 @@ namespace SelroRix.Automation.Framework.Execution
                 }
                 else if (action is IInputAction)
                 {
-                    expressionParsed = GetResolvedInputData(model, run, dataMapping, data, controlKey);
-                    this.SuiteRun.AddResult(FormatResultIdentifier2(model), expressionParsed);
+                    expressionParsed = GetResolvedInputData(model, run, dataMapping, data, objectId);
+                    this.SuiteRun.AddResult(FormatResultName(model), expressionParsed);
                     this.ParentTestCaseRun.AllResults[model.PageObject] = expressionParsed;
                 }
 
                 var result = action.Execute(item, expressionParsed);
-                var status1 = result.Status;
-                var step1 = result.Result;
-                if (step1 != null)
+                var status = result.Status;
+                var value = result.Result;
+                if (value != null)
                 {
                     if (action is IResultAction)
                     {
-                        this.SuiteRun.AddResult(FormatResultIdentifier2(model), step1?.ToString());
-                        this.ParentTestCaseRun.AllResults[model.PageObject] = step1?.ToString();
+                        this.SuiteRun.AddResult(FormatResultName(model), value.ToString());
+                        this.ParentTestCaseRun.AllResults[model.PageObject] = value.ToString();
                         run.Result = result;
-                        AddLog($"{action.GetType().Name} - Validation Result:'{step1}', Expected:'{result.ExpectedValue}', Actual:'{result.ActualValue}'");
+                        AddLog($"{action.GetType().Name} - Validation Result:'{value}', Expected:'{result.ExpectedValue}', Actual:'{result.ActualValue}'");
                     }
                     else if (action is IInitializeAction)
                     {
-                        (this.GetService<AutomationService>()).Driver = step1;
+                        this.GetService<AutomationService>().Driver = value;
                     }
                     else if (action is ISnapshotAction)
                     {
-                        snapshot = Convert.ToString(step1);
+                        snapshot = Convert.ToString(value);
                     }
                 }
 
-                run.Success = status1 != LogStatus.Fail;
-                return (status1, snapshot);
+                run.Success = status != LogStatus.Fail;
+                return (status, snapshot);
             }
             catch (Exception ex)
             {
@@ -223,7 +222,7 @@ namespace SelroRix.Automation.Framework.Execution
                         AddLog($"Using data '{rawData}', value resolved to '{data}'", highlight: true);
 
                         // Write results to JSON
-                        this.SuiteRun.AddResult(FormatResultIdentifier2(model), data);
+                        this.SuiteRun.AddResult(FormatResultName(model), data);
                         this.ParentTestCaseRun.AllResults[model.PageObject] = data;
                         rawData = data;
                     }
@@ -242,7 +241,7 @@ namespace SelroRix.Automation.Framework.Execution
             return string.Join(".", this.ParentTestCase.Id, model.Id, model.PageObject);
         }
 
-        private string FormatResultIdentifier2(TestStep model)
+        private string FormatResultName(TestStep model)
         {
             return string.Join(".", this.ParentTestCase.Id, model.PageObject);
         }

@@ -75,7 +75,7 @@ namespace SelroRix.Automation.Framework.Execution
         {
             var skipped = false;
             var dependent = cases.Where(tc => current.Id.Equals(tc.DependentOn, StringComparison.OrdinalIgnoreCase));
-            if ((dependent != null && dependent.Count() > 0))
+            if (dependent != null && dependent.Count() > 0)
             {
                 foreach (var tc in dependent)
                 {
@@ -104,12 +104,12 @@ namespace SelroRix.Automation.Framework.Execution
         {
             if(!string.IsNullOrEmpty(tc.DependentOn))
             {
-                var dependentTc = testCases.FirstOrDefault(t => t.Id.Equals(tc.DependentOn, StringComparison.OrdinalIgnoreCase));
-                if(dependentTc == null)
+                var parentTc = testCases.FirstOrDefault(t => t.Id.Equals(tc.DependentOn, StringComparison.OrdinalIgnoreCase));
+                if(parentTc == null)
                 {
                     throw new ApplicationException($"Test case {tc.Id} has dependent on test case {tc.DependentOn}. But the dependent test case was not found");
                 }
-                if (m_testCasesInProgress.Contains(dependentTc.Id))
+                if (m_testCasesInProgress.Contains(parentTc.Id))
                 {
                     throw new ApplicationException($"Test case {tc.Id} has dependent on test case {tc.DependentOn}. But the dependent test case depends on {tc.Id} in turn");
                 }
@@ -117,13 +117,13 @@ namespace SelroRix.Automation.Framework.Execution
                 m_testCasesInProgress.Add(tc.Id);
                 try
                 {
-                    RunTestCase(testCases, dependentTc, run, node, dataSource);
+                    RunTestCase(testCases, parentTc, run, node, dataSource);
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine($"Exception:{CaptureExceptions(ex)}, Stack:{ex.StackTrace}");
                     // Mark test cases that are dependent on the failed test case to be skipped
-                    MarkDependentTestCasesAsSkipped(testCases, dependentTc, run);
+                    MarkDependentTestCasesAsSkipped(testCases, parentTc, run);
                 }
                 finally
                 {
@@ -155,10 +155,10 @@ namespace SelroRix.Automation.Framework.Execution
                     var testCaseNode = node.CreateNode(tc.Id + " - " + tc.Description, tc.Description);
                     var dataMapping = dataSource.FindById<TestDataMapping>(tc.Id, tc.TestModuleId);
 
-                    var sTestCaseRunner = CreateRunner<TestCaseRunner>();
-                    sTestCaseRunner.ParentTestCase = tc;
-                    sTestCaseRunner.ParentTestCaseRun = tcRun;
-                    sTestCaseRunner.Execute(tc, tcRun, testCaseNode, dataMapping);
+                    var testCaseRunner = CreateRunner<TestCaseRunner>();
+                    testCaseRunner.ParentTestCase = tc;
+                    testCaseRunner.ParentTestCaseRun = tcRun;
+                    testCaseRunner.Execute(tc, tcRun, testCaseNode, dataMapping);
                 }
                 else
                 {

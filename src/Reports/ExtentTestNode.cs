@@ -10,7 +10,7 @@ namespace SelroRix.Automation.Framework.Reports.Extent
         /// <summary>
         /// Logs the step's status, details (with what it compared) and screenshot to the test
         /// </summary>
-        public override void Log(LogStatus status, TestStepRun stepRun, string details = null, Exception ex = null, string screenCaptureFile = null, string snapshotTitle = null, object customData = null)
+        public override void Log(LogStatus status, TestStepRun stepRun, string details = null, Exception ex = null, string screenCaptureAsBase64 = null, string snapshotTitle = null, object customData = null)
         {
             var message = stepRun == null ? details : $"{stepRun.Id} - {details}";
             if (stepRun?.Result != null)
@@ -22,9 +22,9 @@ namespace SelroRix.Automation.Framework.Reports.Extent
                 message += $" {ex.Message}";
             }
             m_test.Log(ToStatus(status), message);
-            if (!string.IsNullOrEmpty(screenCaptureFile))
+            if (!string.IsNullOrEmpty(screenCaptureAsBase64))
             {
-                m_test.AddScreenCaptureFromBase64String(screenCaptureFile, snapshotTitle);
+                m_test.AddScreenCaptureFromBase64String(screenCaptureAsBase64, snapshotTitle);
             }
         }
 

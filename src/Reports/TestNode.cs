@@ -17,7 +17,7 @@ namespace SelroRix.Automation.Framework.Reports
 
         public abstract ITestNode CreateNode(string name, string description);
 
-        public abstract void Log(LogStatus status, TestStepRun stepRun, string details = null, Exception ex = null, string screenCaptureFile = null, string snapshotTitle = null, object customData = null);
+        public abstract void Log(LogStatus status, TestStepRun stepRun, string details = null, Exception ex = null, string screenCaptureAsBase64 = null, string snapshotTitle = null, object customData = null);
     }
 
 }

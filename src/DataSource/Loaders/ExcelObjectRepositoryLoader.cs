@@ -27,12 +27,12 @@ namespace SelroRix.Automation.Framework.DataSource.Loaders
         protected override void ReadItem<T>(IDataReader reader, T item)
         {
             string name = reader.IsDBNull(0) ? null : reader.GetString(0).Trim();
-            string body = reader.IsDBNull(1) ? null : reader.GetString(1).Trim();
+            string locator = reader.IsDBNull(1) ? null : reader.GetString(1).Trim();
             string by = reader.IsDBNull(2) ? "xpath" : reader.GetString(2).Trim();
-            string condition = reader.IsDBNull(3) ? null : reader.GetString(3).Trim();
-            if (!string.IsNullOrWhiteSpace(body) && !string.IsNullOrWhiteSpace(name))
+            string frameId = reader.IsDBNull(3) ? null : reader.GetString(3).Trim();
+            if (!string.IsNullOrWhiteSpace(locator) && !string.IsNullOrWhiteSpace(name))
             {
-                item.Map[name] = new ObjectRepositoryItem(name, body, by, condition);
+                item.Map[name] = new ObjectRepositoryItem(name, locator, by, frameId);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace SelroRix.Automation.Framework
                 var dataSource = ctx.GetService<Services.DataSource>();
                 var reportService = ctx.GetService<ReportService>();
                 var browsers = ctx.GetService<ConfigurationService>().Browsers;
-                var browserList = string.IsNullOrEmpty(browsers) != false ? new string[] {"Chrome"} : browsers.Split(new char [] { ';',','},StringSplitOptions.RemoveEmptyEntries);
+                var browserList = string.IsNullOrEmpty(browsers) ? new string[] {"Chrome"} : browsers.Split(new char [] { ';',','},StringSplitOptions.RemoveEmptyEntries);
 
                 Parallel.ForEach(browserList, (browser) =>
                 {
@@ -122,7 +122,7 @@ namespace SelroRix.Automation.Framework
         {
             var config = provider.GetService<ConfigurationService>();
             // https://en.wikipedia.org/wiki/Filename
-            var filePath = Path.Combine(NewModuleReportFolder(provider.GetService<ConfigurationService>().TestRunsFolder, moduleId, browser),
+            var filePath = Path.Combine(NewModuleReportFolder(config.TestRunsFolder, moduleId, browser),
                 $"{config.TestEnvironment}-{config.SprintName}-{DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")}.json").Trim(Path.GetInvalidFileNameChars());
             return filePath;
         }
@@ -130,7 +130,7 @@ namespace SelroRix.Automation.Framework
         private static string GetExistingTestRunFile(string moduleId, string browser, IServiceProvider provider)
         {
             var config = provider.GetService<ConfigurationService>();
-            var folder = NewModuleReportFolder(provider.GetService<ConfigurationService>().TestRunsFolder, moduleId, browser); ;
+            var folder = NewModuleReportFolder(config.TestRunsFolder, moduleId, browser);
             string filePath = null;
             if (Directory.Exists(folder))
             {
@@ -158,7 +158,7 @@ namespace SelroRix.Automation.Framework
         {
             var config = provider.GetService<ConfigurationService>();
             // https://en.wikipedia.org/wiki/Filename
-            var filePath = Path.Combine(NewModuleReportFolder(provider.GetService<ConfigurationService>().ReportsFolder, moduleId, browser),
+            var filePath = Path.Combine(NewModuleReportFolder(config.ReportsFolder, moduleId, browser),
                 $"{config.TestEnvironment}-{config.SprintName}-{DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")}.html").Trim(Path.GetInvalidFileNameChars());
             return filePath;
         }

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 
 namespace SelroRix.Automation.Framework
 {

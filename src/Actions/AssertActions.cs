@@ -4,7 +4,6 @@ using SelroRix.Automation.Framework.Utils;
 using Newtonsoft.Json;
 using OpenQA.Selenium;
 using System;
-using Assert = NUnit.Framework.Assert;
 
 namespace SelroRix.Automation.Framework.Actions
 {

@@ -3,7 +3,6 @@ using SelroRix.Automation.Common.Models;
 using System;
 using OpenQA.Selenium;
 using System.Linq;
-using SO = System.Object;
 
 namespace SelroRix.Automation.Framework.Actions
 {

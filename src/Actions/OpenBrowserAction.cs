@@ -8,7 +8,6 @@ using OpenQA.Selenium.IE;
 using OpenQA.Selenium.Opera;
 using OpenQA.Selenium.Safari;
 using System;
-using System.IO;
 using System.Web;
 
 namespace SelroRix.Automation.Framework.Actions
@@ -56,10 +55,7 @@ namespace SelroRix.Automation.Framework.Actions
             {
                 case BrowserType.Chrome:
                     var driverService = ChromeDriverService.CreateDefaultService();
-                    var presetDriverPath = Path.Combine(Environment.CurrentDirectory, type.ToString());
-
                     var options = new ChromeOptions();
-                    var defaultProfilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Google\Chrome\User Data");
                     options.AddArgument("--disable-notifications");
 
                     driver = new ChromeDriver(driverService, options);

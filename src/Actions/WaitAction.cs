@@ -33,7 +33,7 @@ namespace SelroRix.Automation.Framework.Actions
 
             Trace.WriteLine($"Waiting for {seconds} seconds timeout");
 
-            Thread.Sleep(TimeSpan.FromSeconds((double)seconds));
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
 
             return new TestStepResult(actionStatus: LogStatus.Success);
         }       

@@ -11,7 +11,7 @@ using SelroRix.Automation.Framework.Services;
 
 namespace SelroRix.Automation.Framework.Reports 
 {
-    sealed class ExtentReportService : SelroRix.Automation.Framework.Services.ReportService
+    sealed class ExtentReportService : ReportService
     {
         public ExtentReportService(IServiceProvider provider) : base(provider)
         {

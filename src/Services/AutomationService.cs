@@ -39,8 +39,7 @@ namespace SelroRix.Automation.Framework.Services
 
         private (string Keyword, string Value) SplitKeyword(string keyword)
         {
-            string line = keyword;
-            var match = m_rx.Match(line);
+            var match = m_rx.Match(keyword);
             string val = null;
             if (match.Success)
             {

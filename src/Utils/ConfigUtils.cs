@@ -35,7 +35,7 @@ namespace SelroRix.Automation.Framework.Utils
             List<Assembly> assemblies = ConfigUtils.GetAssembliesFromSection(section => section.Actions);
             foreach (Assembly assembly in assemblies)
             {
-                Type[] types = assembly.GetExportedTypes().Where(t => !t.IsAbstract).ToArray().Where(t => baseType.IsAssignableFrom(t)).ToArray();
+                Type[] types = assembly.GetExportedTypes().Where(t => !t.IsAbstract).Where(t => baseType.IsAssignableFrom(t)).ToArray();
                 foreach (var type in types)
                 {
                     var attr = type.GetCustomAttribute<TAttribute>();

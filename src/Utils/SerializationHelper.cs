@@ -8,7 +8,7 @@ namespace SelroRix.Automation.Framework.Utils
     {
         internal static void SerializeToFile(string outputFile, TestSuiteRun run)
         {
-            var settings = new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore };
+            var settings = new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore, NullValueHandling = NullValueHandling.Ignore };
             File.WriteAllText(outputFile, JsonConvert.SerializeObject(run, Formatting.Indented, settings));
         }
 

@@ -41,10 +41,10 @@ namespace SelroRix.Automation.Framework.DataSource.Loaders
                 if (!fileName.StartsWith("~$"))
                 {
                     builder.DataSource = filePath;
-                    T repository = (base.ReadMany<T>(context, rootFolder, qry, builder.ToString(), dataSource, param)).FirstOrDefault();
+                    T repository = base.ReadMany<T>(context, rootFolder, qry, builder.ToString(), dataSource, param).FirstOrDefault();
                     if (repository != null)
                     {
-                        MergeDictionaries(((ItemRepository<TItem>)repository).Map, map);
+                        MergeDictionaries(repository.Map, map);
                     }
                 }
             }

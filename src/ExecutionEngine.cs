@@ -31,7 +31,7 @@ namespace SelroRix.Automation.Framework
                 var dataSource = ctx.GetService<Services.DataSource>();
                 var reportService = ctx.GetService<ReportService>();
                 var browsers = ctx.GetService<ConfigurationService>().Browsers;
-                var browserList = string.IsNullOrEmpty(browsers) ? new string[] {"Chrome"} : browsers.Split(new char [] { ';',','},StringSplitOptions.RemoveEmptyEntries);
+                var browserList = string.IsNullOrEmpty(browsers) ? new string[] {"Chrome"} : browsers.Split(new char [] { ';',','},StringSplitOptions.RemoveEmptyEntries).Select(b => b.Trim()).ToArray();
 
                 Parallel.ForEach(browserList, (browser) =>
                 {
@@ -46,13 +46,13 @@ namespace SelroRix.Automation.Framework
                             if (resumeLastRun == true)
                             {
                                 // load the last run file if present
-                                var testRunFile = GetExistingTestRunFile(module.Id, browser.Trim(), scopedCtx);
+                                var testRunFile = GetExistingTestRunFile(module.Id, browser, scopedCtx);
                                 if (!string.IsNullOrEmpty(testRunFile))
                                 {
                                     existingRun = SerializationHelper.DeserializeFromFile(testRunFile);
                                 }
                             }
-                            RunModule(module, existingRun, scopedCtx, reportService, browser.Trim());
+                            RunModule(module, existingRun, scopedCtx, reportService, browser);
                         }
                     }
                 }
